@@ -1,0 +1,7 @@
+namespace EvviRel.BranchAuthority.Abstractions;
+
+public interface ICurrentAuthorityBranch
+{
+    Guid? Id { get; }
+    bool IsAvailable { get; }
+}

@@ -1,0 +1,6 @@
+namespace EvviRel.BranchAuthority.AspNetCore;
+
+public class EvviRelBranchAuthorityOptions
+{
+    public bool ValidateMembership { get; set; } = true;
+}
