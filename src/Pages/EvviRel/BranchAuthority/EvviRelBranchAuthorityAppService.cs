@@ -93,8 +93,7 @@ namespace Pages.EvviRel.BranchAuthority
         public virtual async Task<string[]> GetUserBranchRolesAsync(Guid userId, Guid branchId)
         {
             await CheckCanReadUserAsync(userId);
-            var userRoles = await BranchAuthorityStore.GetUserBranchRolesAsync(userId, branchId);
-            return userRoles;
+            return await BranchAuthorityStore.GetUserBranchRolesAsync(userId, branchId);
         }
 
         public virtual Task<IReadOnlyList<BranchAuthorityConfiguration>> GetListAsync(bool includeDetails = false)
@@ -105,8 +104,7 @@ namespace Pages.EvviRel.BranchAuthority
         public virtual async Task<Dictionary<Guid, string>> GetUserAuthorityBranchConfigurationsAsync(Guid userId)
         {
             await CheckCanReadUserAsync(userId);
-            var userBranchConfigrations = await BranchAuthorityStore.GetUserAuthorityBranchConfigurationsAsync(userId);
-            return userBranchConfigrations;
+            return await BranchAuthorityStore.GetUserAuthorityBranchConfigurationsAsync(userId);
         }
 
         [Authorize]
