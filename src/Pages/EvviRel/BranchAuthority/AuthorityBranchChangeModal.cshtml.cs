@@ -67,7 +67,7 @@ public class AuthorityBranchChangeModal : AbpPageModel
 
         var branchList = await BranchAuthorityStore.GetListAsync(false);
 
-        var inActiveBranches = branchList.Where(b => !b.IsActive).Select(b => b.Id).ToList();
+        var inactiveBranches = branchList.Where(b => !b.IsActive).Select(b => b.Id).ToList();
 
         // With no signed-in user id, Guid.Empty is passed, so the list depends on what the store
         // returns for that id.
@@ -77,7 +77,7 @@ public class AuthorityBranchChangeModal : AbpPageModel
         BranchSelectList = userAuthorityBranchConfigurations.Select(branch => new SelectListItem(branch.Value, branch.Key.ToString())
         {
             Selected = branch.Key == CurrentAuthorityBranchId,
-            Disabled = inActiveBranches.Contains(branch.Key),
+            Disabled = inactiveBranches.Contains(branch.Key),
         }).ToList();
     }
 
